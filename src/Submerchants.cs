@@ -1,0 +1,17 @@
+using AlnoVio.Helpers.Responses;
+using AlnoVio.Biller;
+namespace AlnoVio
+{
+    /// <summary>
+    /// Sub-merchant kinds; BILLER is the one this service covers.
+    /// </summary>
+    public enum Submerchants
+    {
+        BILLER,
+        THYAGA,
+        ECHANNELING,
+        INSURANCE,
+        INSTANT,
+        DEFAULT
+    }
+}
