@@ -8,7 +8,7 @@ namespace AlnoVio
     public enum Submerchants
     {
         BILLER,
-        THYAGA,
+        RENDANO,
         ECHANNELING,
         INSURANCE,
         INSTANT,

@@ -896,6 +896,7 @@ namespace AlnoVio.IPG
                 // The callback URL carries tranType, tranId and uid as query values appended by
                 // string concatenation. Whoever handles CallbackURL3DS reads them back from there.
                 request.response_url = configuration.CallbackURL3DS + "?type=" + data.tranType + "&id=" + data.tranId + "&uid=" + data.uid;
+                request.return_url = configuration.ReturnURL;
                 request.wallet_id = data.wallet_id;
                 request.card_id = data.card_id;
 
