@@ -236,10 +236,11 @@ internal class Fenvalix(JsonNode settings)
 
         Route(app, "/external/api/fund-transfer", (user, body) =>
         {
-            var key = (user, body.GetValueOrDefault("reference") ?? "");
+            string reference = body.GetValueOrDefault("reference") ?? "";
+            var key = (user, reference);
             string error = GatewayHost.Positive(body.GetValueOrDefault("amount")) == null ? "Amount must be a number above zero"
                 : String.IsNullOrEmpty(body.GetValueOrDefault("account_number")) || String.IsNullOrEmpty(body.GetValueOrDefault("bank_code")) ? "Account number and bank code are needed"
-                : key.Item2 == "" || transfers.ContainsKey(key) ? "Reference missing or already used"
+                : reference == "" || transfers.ContainsKey(key) ? "Reference missing or already used"
                 : null;
 
             if (error != null)
@@ -310,14 +311,18 @@ internal class Ipg(JsonNode settings)
 
     private readonly string mainId = (string)settings["merchantId"];
     private readonly string mainKey = (string)settings["secretKey"];
-    private readonly Dictionary<string, string> keys = settings["subMerchants"].AsObject().ToDictionary(m => m.Key, m => (string)m.Value);
+    /// <summary>
+    /// The key of every merchant id, the main merchant's among them.
+    /// </summary>
+    private readonly Dictionary<string, string> keys = settings["subMerchants"].AsObject()
+        .Select(m => (m.Key, (string)m.Value))
+        .Append(((string)settings["merchantId"], (string)settings["secretKey"]))
+        .ToDictionary(m => m.Item1, m => m.Item2);
     private readonly Dictionary<string, Wallet> wallets = new();
     private readonly List<Payment> payments = new();
 
     public void Map(WebApplication app)
     {
-        keys[mainId] = mainKey;
-
         // The card page: the payload and signature GetAddCardPayload handed out, with the card.
         GatewayHost.Post(app, "/ipg/card-page", (req, text) =>
         {

@@ -47,7 +47,7 @@ internal static class Gateway
 
     public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
 
-    public static BillerAPIService Biller(string secretKey = null, string baseUrl = null) => new(new BillerConfiguration
+    public static IBillerAPIService Biller(string secretKey = null, string baseUrl = null) => new BillerAPIService(new BillerConfiguration
     {
         BillerAPI = (baseUrl ?? Url) + "/biller",
         MerchantID = (string)Settings["biller"]["merchantId"],
