@@ -92,6 +92,7 @@ namespace AlnoVio.FENVALIX
             }
             catch (Exception e)
             {
+                log.Error("Exception", e);
                 log.Info(ToString(), END);
 
                 return new FENVALIXLoginSuccessResponse() { success = false, accessToken = null };

@@ -55,7 +55,7 @@ public static class Utils
     public static string Encrypt(string key, string cvv)
     {
         // generate iv
-        var aes = Aes.Create();
+        using var aes = Aes.Create();
         aes.Key = HexToByteArray(key);
         aes.Padding = PaddingMode.PKCS7;
         // A new random IV is made on every call, sized from the 16-byte block, so equal inputs
@@ -81,7 +81,8 @@ public static class Utils
         byte[] keyBytes = Convert.FromHexString(aesKey);
 
         string encoded = System.Text.Encoding.UTF8.GetString(keyBytes);
-        var x = System.Text.Encoding.UTF8.GetBytes(Convert.ToBase64String(keyBytes)).SubArray(0, 32);
+        // A 16-byte key gives only 24 base64 characters, so at most 32 are taken.
+        var x = System.Text.Encoding.UTF8.GetBytes(Convert.ToBase64String(keyBytes)).Take(32).ToArray();
 
         byte[] iv = new byte[16];
 

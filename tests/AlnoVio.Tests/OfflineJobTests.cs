@@ -52,10 +52,13 @@ public class OfflineJobTests
         Assert.Equal(Hmac(data.base64EncodedPayload, Key), data.signature);
     }
 
-    [Fact]
-    public void ThreeDSPayloadCarriesTheUrlsAndTheCvvEncryptedUnderTheMainKey()
+    // A 32-character key is AES-128, a 64-character one AES-256; both must encrypt the cvv.
+    [Theory]
+    [InlineData(Key)]
+    [InlineData("00112233445566778899aabbccddeeff")]
+    public void ThreeDSPayloadCarriesTheUrlsAndTheCvvEncryptedUnderTheMainKey(string key)
     {
-        var result = Ipg(Key).Get3DSPaymentPayload(new InitialGet3DSPaymentPayloadData
+        var result = Ipg(key).Get3DSPaymentPayload(new InitialGet3DSPaymentPayloadData
         {
             tranId = 42, tranType = "TICKET", uid = "U1", amount = "75.00", trace_no = "T-1", currency = "USD", wallet_id = "W1", card_id = "9", cvv = "321"
         });
@@ -67,11 +70,11 @@ public class OfflineJobTests
         Assert.Equal("T-1", (string)payload["order_id"]);
         Assert.Equal("http://127.0.0.1/3ds?type=TICKET&id=42&uid=U1", (string)payload["response_url"]);
         Assert.Equal("http://127.0.0.1/return", (string)payload["return_url"]);
-        Assert.Equal(Hmac(data.base64EncodedPayload, Key), data.signature);
+        Assert.Equal(Hmac(data.base64EncodedPayload, key), data.signature);
 
         string[] cvv = ((string)payload["cvv"]).Split('.');
         using var aes = Aes.Create();
-        aes.Key = Convert.FromHexString(Key);
+        aes.Key = Convert.FromHexString(key);
         Assert.Equal("321", Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(cvv[1]), Convert.FromBase64String(cvv[0]))));
     }
 
