@@ -155,15 +155,15 @@ namespace AlnoVio.FENVALIX
                     // the provider, and the body's status field carries the business result.
                     if (fenvalixPaymentResponse.IsSuccessStatusCode)
                     {
-                        APIBaseResponse cebuMasterAPIBaseResponse = JsonConvert.DeserializeObject<APIBaseResponse>(response);
+                        APIBaseResponse fenvalixApiBaseResponse = JsonConvert.DeserializeObject<APIBaseResponse>(response);
 
-                        if (cebuMasterAPIBaseResponse.status == 200)
+                        if (fenvalixApiBaseResponse.status == 200)
                         {
-                            DPResponse.statusCode = cebuMasterAPIBaseResponse.status;
+                            DPResponse.statusCode = fenvalixApiBaseResponse.status;
                             // The data node is turned back into text and parsed into the typed
                             // model. If data is missing, ToString throws and the catch returns
                             // 500.
-                            DPResponse.data = JsonConvert.DeserializeObject<SuccessFundTransferData>(cebuMasterAPIBaseResponse.data.ToString());
+                            DPResponse.data = JsonConvert.DeserializeObject<SuccessFundTransferData>(fenvalixApiBaseResponse.data.ToString());
 
                             log.Info(ToString(), END);
 
@@ -172,10 +172,10 @@ namespace AlnoVio.FENVALIX
 
                         // On a body status of 400, the provider's error object is passed through
                         // unchanged, so its code and message come from the provider.
-                        if (cebuMasterAPIBaseResponse.status == 400)
+                        if (fenvalixApiBaseResponse.status == 400)
                         {
-                            DPResponse.statusCode = cebuMasterAPIBaseResponse.status;
-                            DPResponse.data = JsonConvert.DeserializeObject<ErrorData>(cebuMasterAPIBaseResponse.data.ToString());
+                            DPResponse.statusCode = fenvalixApiBaseResponse.status;
+                            DPResponse.data = JsonConvert.DeserializeObject<ErrorData>(fenvalixApiBaseResponse.data.ToString());
 
                             log.Info(ToString(), END);
 
@@ -191,7 +191,7 @@ namespace AlnoVio.FENVALIX
 
                         // The unexpected body status is passed on as statusCode, with a fixed
                         // 0x9300 error.
-                        DPResponse.statusCode = cebuMasterAPIBaseResponse.status;
+                        DPResponse.statusCode = fenvalixApiBaseResponse.status;
                         DPResponse.data = errorData;
 
                         log.Info(ToString(), END);
@@ -296,22 +296,22 @@ namespace AlnoVio.FENVALIX
 
                     if (fenvalixPaymentResponse.IsSuccessStatusCode)
                     {
-                        APIBaseResponse cebuMasterAPIBaseResponse = JsonConvert.DeserializeObject<APIBaseResponse>(response);
+                        APIBaseResponse fenvalixApiBaseResponse = JsonConvert.DeserializeObject<APIBaseResponse>(response);
 
-                        if (cebuMasterAPIBaseResponse.status == 200)
+                        if (fenvalixApiBaseResponse.status == 200)
                         {
-                            DPResponse.statusCode = cebuMasterAPIBaseResponse.status;
-                            DPResponse.data = JsonConvert.DeserializeObject<SuccessFundTransferData>(cebuMasterAPIBaseResponse.data.ToString());
+                            DPResponse.statusCode = fenvalixApiBaseResponse.status;
+                            DPResponse.data = JsonConvert.DeserializeObject<SuccessFundTransferData>(fenvalixApiBaseResponse.data.ToString());
 
                             log.Info(ToString(), END);
 
                             return DPResponse;
                         }
 
-                        if (cebuMasterAPIBaseResponse.status == 400)
+                        if (fenvalixApiBaseResponse.status == 400)
                         {
-                            DPResponse.statusCode = cebuMasterAPIBaseResponse.status;
-                            DPResponse.data = JsonConvert.DeserializeObject<ErrorData>(cebuMasterAPIBaseResponse.data.ToString());
+                            DPResponse.statusCode = fenvalixApiBaseResponse.status;
+                            DPResponse.data = JsonConvert.DeserializeObject<ErrorData>(fenvalixApiBaseResponse.data.ToString());
 
                             log.Info(ToString(), END);
 
@@ -325,7 +325,7 @@ namespace AlnoVio.FENVALIX
                             message = "Error response from DP"
                         };
 
-                        DPResponse.statusCode = cebuMasterAPIBaseResponse.status;
+                        DPResponse.statusCode = fenvalixApiBaseResponse.status;
                         DPResponse.data = errorData;
 
                         log.Info(ToString(), END);
@@ -418,16 +418,16 @@ namespace AlnoVio.FENVALIX
 
                     if (fenvalixTransactionResponse.IsSuccessStatusCode)
                     {
-                        APIBaseResponse cebuMasterAPIBaseResponse = JsonConvert.DeserializeObject<APIBaseResponse>(response);
+                        APIBaseResponse fenvalixApiBaseResponse = JsonConvert.DeserializeObject<APIBaseResponse>(response);
 
-                        if (cebuMasterAPIBaseResponse.status == 200)
+                        if (fenvalixApiBaseResponse.status == 200)
                         {
                             // Only body status 200 is read as status data.
-                            SuccessTransactionStatusData successTransactionStatusData = JsonConvert.DeserializeObject<SuccessTransactionStatusData>(cebuMasterAPIBaseResponse.data.ToString());
+                            SuccessTransactionStatusData successTransactionStatusData = JsonConvert.DeserializeObject<SuccessTransactionStatusData>(fenvalixApiBaseResponse.data.ToString());
 
                             DPSIBaseResponse DPResponse = new DPSIBaseResponse()
                             {
-                                statusCode = cebuMasterAPIBaseResponse.status,
+                                statusCode = fenvalixApiBaseResponse.status,
                                 data = successTransactionStatusData
                             };
 
@@ -436,11 +436,11 @@ namespace AlnoVio.FENVALIX
 
                         // Every body status other than 200, not just 400, is parsed as the
                         // provider's error object.
-                        ErrorData errorData = JsonConvert.DeserializeObject<ErrorData>(cebuMasterAPIBaseResponse.data.ToString());
+                        ErrorData errorData = JsonConvert.DeserializeObject<ErrorData>(fenvalixApiBaseResponse.data.ToString());
 
                         DPSIBaseResponse BaseResponse = new DPSIBaseResponse()
                         {
-                            statusCode = cebuMasterAPIBaseResponse.status,
+                            statusCode = fenvalixApiBaseResponse.status,
                             data = errorData
                         };
 
