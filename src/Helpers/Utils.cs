@@ -69,8 +69,7 @@ public static class Utils
 
 
         // The ciphertext is base64-encoded twice, the form that DecryptStringAESCBC undoes.
-        var result = Convert.ToBase64String(iv) + "." + Base64Encode(encStr);
-        return result;
+        return Convert.ToBase64String(iv) + "." + Base64Encode(encStr);
     }
     /// <summary>
     /// Uses the same IV-dot layout as Encrypt, but the ciphertext after the dot is base64-encoded
@@ -79,10 +78,6 @@ public static class Utils
     public static string EncryptStringAESCBC(string aesKey, string plainText)
     {
         byte[] keyBytes = Convert.FromHexString(aesKey);
-
-        string encoded = System.Text.Encoding.UTF8.GetString(keyBytes);
-        // A 16-byte key gives only 24 base64 characters, so at most 32 are taken.
-        var x = System.Text.Encoding.UTF8.GetBytes(Convert.ToBase64String(keyBytes)).Take(32).ToArray();
 
         byte[] iv = new byte[16];
 
@@ -100,9 +95,7 @@ public static class Utils
                 byte[] plainBytes = Encoding.UTF8.GetBytes(plainText);
                 string base64Text = Convert.ToBase64String(encrypt.TransformFinalBlock(plainBytes, 0, plainBytes.Length));
 
-                var result = Convert.ToBase64String(iv) + "." + base64Text;
-
-                return result;
+                return Convert.ToBase64String(iv) + "." + base64Text;
             }
         }
     }
@@ -160,7 +153,6 @@ public static class Utils
     {
         var iv = new byte[16];
         byte[] array;
-        string oResult;
 
         using (Aes rijAlg = Aes.Create())
         {
@@ -198,8 +190,7 @@ public static class Utils
         string encStr = Base64Encode(base64);
 
 
-        oResult = Convert.ToBase64String(iv) + "." + encStr;
-        return oResult;
+        return Convert.ToBase64String(iv) + "." + encStr;
     }
 
     /// <summary>
