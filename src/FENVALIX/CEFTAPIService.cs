@@ -182,17 +182,15 @@ namespace AlnoVio.FENVALIX
                             return DPResponse;
                         }
 
-                        ErrorData errorData = new ErrorData()
+                        // The unexpected body status is passed on as statusCode, with a fixed
+                        // 0x9300 error.
+                        DPResponse.statusCode = fenvalixApiBaseResponse.status;
+                        DPResponse.data = new ErrorData()
                         {
                             code = "0x9300",
                             title = "FENVALIX Fund Transfer",
                             message = "Error response from DP"
                         };
-
-                        // The unexpected body status is passed on as statusCode, with a fixed
-                        // 0x9300 error.
-                        DPResponse.statusCode = fenvalixApiBaseResponse.status;
-                        DPResponse.data = errorData;
 
                         log.Info(ToString(), END);
 
@@ -318,15 +316,13 @@ namespace AlnoVio.FENVALIX
                             return DPResponse;
                         }
 
-                        ErrorData errorData = new ErrorData()
+                        DPResponse.statusCode = fenvalixApiBaseResponse.status;
+                        DPResponse.data = new ErrorData()
                         {
                             code = "0x9300",
                             title = "FENVALIX Fund Transfer",
                             message = "Error response from DP"
                         };
-
-                        DPResponse.statusCode = fenvalixApiBaseResponse.status;
-                        DPResponse.data = errorData;
 
                         log.Info(ToString(), END);
 
@@ -423,34 +419,26 @@ namespace AlnoVio.FENVALIX
                         if (fenvalixApiBaseResponse.status == 200)
                         {
                             // Only body status 200 is read as status data.
-                            SuccessTransactionStatusData successTransactionStatusData = JsonConvert.DeserializeObject<SuccessTransactionStatusData>(fenvalixApiBaseResponse.data.ToString());
-
-                            DPSIBaseResponse DPResponse = new DPSIBaseResponse()
+                            return new DPSIBaseResponse()
                             {
                                 statusCode = fenvalixApiBaseResponse.status,
-                                data = successTransactionStatusData
+                                data = JsonConvert.DeserializeObject<SuccessTransactionStatusData>(fenvalixApiBaseResponse.data.ToString())
                             };
-
-                            return DPResponse;
                         }
 
                         // Every body status other than 200, not just 400, is parsed as the
                         // provider's error object.
-                        ErrorData errorData = JsonConvert.DeserializeObject<ErrorData>(fenvalixApiBaseResponse.data.ToString());
-
-                        DPSIBaseResponse BaseResponse = new DPSIBaseResponse()
+                        return new DPSIBaseResponse()
                         {
                             statusCode = fenvalixApiBaseResponse.status,
-                            data = errorData
+                            data = JsonConvert.DeserializeObject<ErrorData>(fenvalixApiBaseResponse.data.ToString())
                         };
-
-                        return BaseResponse;
                     }
 
                     log.Info(ToString(), END);
 
                     // A non-2xx HTTP reply keeps its HTTP code with a fixed 0x9400 error.
-                    DPSIBaseResponse baseResponse = new DPSIBaseResponse()
+                    return new DPSIBaseResponse()
                     {
                         statusCode = (int)fenvalixTransactionResponse.StatusCode,
                         data = new ErrorData()
@@ -460,15 +448,13 @@ namespace AlnoVio.FENVALIX
                             message = "Request error"
                         }
                     };
-
-                    return baseResponse;
                 }
 
                 log.Info(ToString(), END);
 
                 // 422 with 0x9422 marks a failed login here, which callers can tell apart from a
                 // provider error.
-                DPSIBaseResponse dPSIBaseResponse = new DPSIBaseResponse() { 
+                return new DPSIBaseResponse() { 
                     statusCode = 422,
                     data = new ErrorData()
                     {
@@ -477,8 +463,6 @@ namespace AlnoVio.FENVALIX
                         message = "API login failed"
                     }
                 };
-
-                return dPSIBaseResponse;
             }
             catch (Exception e)
             {
@@ -486,7 +470,7 @@ namespace AlnoVio.FENVALIX
 
                 log.Info(ToString(), END);
 
-                DPSIBaseResponse dPSIBaseResponse = new DPSIBaseResponse()
+                return new DPSIBaseResponse()
                 {
                     statusCode = 500,
                     data = new ErrorData()
@@ -496,8 +480,6 @@ namespace AlnoVio.FENVALIX
                         message = "Request exception"
                     }
                 };
-
-                return dPSIBaseResponse;
             }
         }
     }

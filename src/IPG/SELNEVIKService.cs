@@ -83,19 +83,16 @@ namespace AlnoVio.IPG
 
                 string signature = Utils.Get_HMACSHA256_Hash(payloadEncoded, configuration.IPGMerchantSecretKey);
 
-                DPSIBaseResponse dpsiResponse = new DPSIBaseResponse();
-                SuccessCardGenerationData successData = new SuccessCardGenerationData()
+                // This success path returns without logging msgEnd. Only the exception path writes
+                // the END marker.
+                response.statusCode = 200;
+                response.data = new SuccessCardGenerationData()
                 {
                     base64EncodedPayload = payloadEncoded,
                     signature = signature
                 };
 
-                // This success path returns without logging msgEnd. Only the exception path writes
-                // the END marker.
-                dpsiResponse.statusCode = 200;
-                dpsiResponse.data = successData;
-
-                return dpsiResponse;
+                return response;
             }
             catch (Exception ex)
             {
@@ -912,17 +909,14 @@ namespace AlnoVio.IPG
                 string payloadEncoded = Utils.Base64Encode(JsonConvert.SerializeObject(request));
                 string signature = Utils.Get_HMACSHA256_Hash(payloadEncoded, configuration.IPGMerchantSecretKey);
 
-                DPSIBaseResponse dpsiResponse = new DPSIBaseResponse();
-                SuccessCardGenerationData successData = new SuccessCardGenerationData()
+                response.statusCode = 200;
+                response.data = new SuccessCardGenerationData()
                 {
                     base64EncodedPayload = payloadEncoded,
                     signature = signature
                 };
 
-                dpsiResponse.statusCode = 200;
-                dpsiResponse.data = successData;
-
-                return dpsiResponse;
+                return response;
 
             }
             catch (Exception ex)
