@@ -63,9 +63,9 @@ public static class Utils
         var iv = RandomNumberGenerator.GetBytes(aes.IV.Length);
 
         // encrypt
-        var encrpyted = aes.EncryptCbc(System.Text.Encoding.UTF8.GetBytes(cvv), iv, PaddingMode.PKCS7);
+        var encrypted = aes.EncryptCbc(System.Text.Encoding.UTF8.GetBytes(cvv), iv, PaddingMode.PKCS7);
         // Encoding to string base 64
-        string encStr = Convert.ToBase64String(encrpyted);
+        string encStr = Convert.ToBase64String(encrypted);
 
 
         // The ciphertext is base64-encoded twice, the form that DecryptStringAESCBC undoes.
